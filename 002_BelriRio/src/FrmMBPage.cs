@@ -1,0 +1,141 @@
+using DSkin.Forms;
+using DSkin.DirectUI;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace BelriRio
+{
+    /// <summary>
+    /// 一个miniblink页面
+    /// </summary>
+    public class FrmMBPage : DSkinForm
+    {
+      
+        /// <summary>
+        /// 设置url
+        /// </summary>
+        [Browsable(true)]
+        [Description("获取设置浏览器的url")]
+        [Category("Blowser")]
+        [DefaultValue("")]
+        public string Url
+        {
+            get { return this.direct_blowser.Url; }
+            set { this.direct_blowser.Url = value; }
+        }
+
+        private bool _isCreateCore;
+        /// <summary>
+        /// 是否启动直接创建
+        /// </summary>
+        [Category("Blowser")]
+        [DefaultValue(false)]
+        [Browsable(true)]
+        [Description("设置是否在实例化窗体时立即初始化浏览器")]
+        public bool IsCreateCore
+        {
+            get { return this._isCreateCore; }
+            set { this._isCreateCore = value; }
+        }
+
+        /// <summary>
+        /// 设置是否可以可以进行缩放
+        /// </summary>
+        [Category("Blowser")]
+        [Description("设置是否可以缩放网页(按住ctrl+滚轮)")]
+        [Browsable(true)]
+        [DefaultValue(false)]
+        public bool IsCanZoom
+        {
+            get { return this.direct_blowser.IsCanZoom; }
+            set { this.direct_blowser.IsCanZoom = value; }
+        }
+
+        /// <summary>
+        /// 设置浏览器的缩放比例
+        /// </summary>
+        [Category("Blowser")]
+        [Description("设置浏览器的缩放比例")]
+        [Browsable(true)]
+        [DefaultValue(1)]
+        public float ZoomFactor
+        {
+            get { return this.direct_blowser.ZoomFactor; }
+            set { this.direct_blowser.ZoomFactor = value; }
+        }
+
+        /// <summary>
+        /// 设置 浏览器的边距
+        /// </summary>
+        [Browsable(true)]
+        [DefaultValue(typeof(System.Windows.Forms.Padding), "0,0,0,0")]
+        [Description("设置浏览器的外边距")]
+        [Category("Blowser")]
+        public System.Windows.Forms.Padding BlowserMargin
+        {
+            get { return this.direct_blowser.Margin; }
+            set { this.direct_blowser.Margin = value; }
+        }
+
+        /// <summary>
+        /// Public so callers can reach the browser directly; every Blowser property below simply
+        /// forwards to it.
+        /// </summary>
+        public DirectBlinkBrowser direct_blowser;
+
+        [Browsable(false)]
+        public object GlobalObjectJs
+        {
+            get => this.direct_blowser.GlobalObjectJs;
+            set => this.direct_blowser.GlobalObjectJs = value;
+        }
+
+        /// <summary>
+        /// Shadows the inherited DesignMode so Initialize can tell design time apart through
+        /// MiniBlinkInit; it is already usable inside the constructor.
+        /// </summary>
+        protected bool DesignMode => (MiniBlinkInit.IsDesigntime());
+
+        public FrmMBPage()
+        {
+            // Reset before Initialize so CreateCore runs only when a subclass or Initialize
+            // deliberately turns it on.
+            _isCreateCore = false;
+            this.Initialize();
+            // Only true if Initialize or a subclass sets the field, because the designer-set
+            // IsCreateCore value is applied after the constructor has run.
+            if (this._isCreateCore)
+            {
+                this.direct_blowser.CreateCore();
+            }
+        }
+
+        private void Initialize()
+        {        
+            this.direct_blowser = new BelriRio.DirectBlinkBrowser();
+            this.SuspendLayout();
+            // 
+            // direct_blowser
+            // 
+            this.direct_blowser.AutoSize = false;
+            this.direct_blowser.DesignModeCanMove = false;
+            this.direct_blowser.DesignModeCanResize = false;
+            this.direct_blowser.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.direct_blowser.Location = new System.Drawing.Point(0, 0);
+            this.direct_blowser.Name = "direct_blowser";
+            // Starts at the form's current size; Dock Fill then resizes it with the window once
+            // layout resumes.
+            this.direct_blowser.Size = this.Size;
+            // At design time the browser is built and sized but never added to DUIControls, so the
+            // designer shows an empty form and no web view is hosted.
+            if (!DesignMode)
+            {
+                this.DUIControls.Add(this.direct_blowser);
+            }
+            // False skips an immediate layout pass; the docked browser is laid out on the next
+            // pass instead.
+            this.ResumeLayout(false);
+        }
+    }
+}
