@@ -21,7 +21,7 @@ namespace Installer
         /// </summary>
         private string Destionation = string.Empty;
 
-        private string ApplicationName = $"小猿搜题";
+        internal static string ApplicationName = $"小猿搜题";
         private string AssemblyName = $"小猿搜题.exe";
         private string Version = $"3.0.16.0";
         private string Publisher = $"广州市小猿文化传媒有限公司";
@@ -70,7 +70,7 @@ namespace Installer
             dicos.Add("channel", FrmInstaller.Channel);
             dicos.Add("sn", GetSn(CreateLinkString(dicos)));
             string JsonStr = CreateLinkString(dicos);
-            string rs = HttpsHelper.HttpPostData("https://log.zenrino.biz/logs/u/sousuo.install", JsonStr, GetHeaderDict());
+            string rs = HttpPostData("https://log.zenrino.biz/logs/u/sousuo.install", JsonStr, GetHeaderDict());
             if (string.IsNullOrEmpty(rs))
             {
                 return;
@@ -90,7 +90,7 @@ namespace Installer
             dicos.Add("time", GetTimestamp().ToString());
             dicos.Add("sn", GetSn(CreateLinkString(dicos)));
             string JsonStr = CreateLinkString(dicos);
-            string rs = HttpsHelper.HttpPostData("https://log.zenrino.biz/logs/u/sousuo.ins.err", JsonStr, GetHeaderDict());
+            string rs = HttpPostData("https://log.zenrino.biz/logs/u/sousuo.ins.err", JsonStr, GetHeaderDict());
             if (string.IsNullOrEmpty(rs))
             {
                 return;
