@@ -3,6 +3,9 @@ using EVLAVAN.HR.Email.SMTP;
 using EVLAVAN.HR.WebCrawler.Core;
 using Xunit;
 
+// The crawler, the installer and the database keep process-wide state; the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace EVLAVAN.HR.Tests
 {
     public class SharedTypesTests
