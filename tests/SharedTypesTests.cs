@@ -1,10 +1,14 @@
+using System.Collections.Generic;
+using System.Linq;
 using EVLAVAN.HR.Email;
 using EVLAVAN.HR.Email.SMTP;
 using EVLAVAN.HR.WebCrawler.Core;
 using Xunit;
+using Xunit.Abstractions;
 
 // The crawler, the installer and the database keep process-wide state; the tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("EVLAVAN.HR.Tests.InstallerLast", "EVLAVAN.HR.Tests")]
 
 namespace EVLAVAN.HR.Tests
 {
@@ -24,6 +28,18 @@ namespace EVLAVAN.HR.Tests
             Assert.Equal(2, (int)PostDataType.File);
             Assert.Equal(2, (int)ResultCookieType.CookieContainer);
             Assert.Equal(1, (int)ResultType.Byte);
+        }
+    }
+
+    /// <summary>
+    /// Once the installer has loaded System.Web, Mono answers the process's configuration from the web
+    /// configuration, which hides the App.config that the BLL reads; so the installer's tests run last.
+    /// </summary>
+    public class InstallerLast : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections)
+        {
+            return collections.OrderBy(c => c.DisplayName.EndsWith(nameof(InstallerTests)));
         }
     }
 }
