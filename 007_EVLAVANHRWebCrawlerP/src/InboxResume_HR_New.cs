@@ -142,7 +142,7 @@ namespace EVLAVAN.HR.WebCrawlerP
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        ChangeTab("切换标签" + downParam.category);
+                        ChangeTab("changeTab" + downParam.category + "Js");
                     });
                 }
             }
@@ -841,6 +841,9 @@ namespace EVLAVAN.HR.WebCrawlerP
                                     break;
                                 case "dataUrl":
                                     this.dataUrl = js;
+                                    break;
+                                case "monthUrl":
+                                    this.monthUrl = js;
                                     break;
                                 case "changeMonthJs":
                                     this.changeMonthJs = js;
