@@ -6,7 +6,6 @@ using EVLAVAN.HR.BLL;
 using EVLAVAN.HR.Client;
 using EVLAVAN.HR.Common.Modl;
 using EVLAVAN.HR.Model;
-using Mono.Data.Sqlite;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -33,13 +32,7 @@ namespace EVLAVAN.HR.Tests
             UserToken.TeamId = 4;
             var bll = new WebCrawlerPBLL();
             Assert.Null(bll.GetSingleResumeInfoP(ui, "T3", 1)); // opens the database, so that its schema is there
-            using (var connection = new SqliteConnection("Data Source=" + Path.Combine(BackEndServer.Folder, "test.db")))
-            using (var command = new SqliteCommand("INSERT INTO upload_file_info (uid, teamId, resumeId, account, source, type) VALUES (9, 4, 'T3', @p0, 11, 0)", connection))
-            {
-                connection.Open();
-                command.Parameters.AddWithValue("@p0", ui.account);
-                command.ExecuteNonQuery();
-            }
+            JobUploadTests.Sql("INSERT INTO upload_file_info (uid, teamId, resumeId, account, source, type) VALUES (9, 4, 'T3', @p0, 11, 0)", ui.account);
             string log = Path.Combine(BackEndServer.Folder, "log_" + DateTime.Now.ToString("yyyyMMdd") + ".txt");
             long logStart = File.Exists(log) ? new FileInfo(log).Length : 0;
 

@@ -15,7 +15,7 @@ namespace EVLAVAN.HR.Tests
     {
         private static UserInfo NewUser() => new UserInfo { uid = 7, gid = 3, account = Guid.NewGuid().ToString("N") };
 
-        private static void Sql(string sql, params object[] args)
+        internal static void Sql(string sql, params object[] args)
         {
             using (var connection = new SqliteConnection("Data Source=" + Path.Combine(BackEndServer.Folder, "test.db")))
             using (var command = new SqliteCommand(sql, connection))

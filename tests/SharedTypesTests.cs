@@ -28,6 +28,8 @@ namespace EVLAVAN.HR.Tests
             Assert.Equal(2, (int)PostDataType.File);
             Assert.Equal(2, (int)ResultCookieType.CookieContainer);
             Assert.Equal(1, (int)ResultType.Byte);
+            Assert.Equal(EVLAVAN.HR.WebCrawlerZ.LoginMethod.JSESSION, default(EVLAVAN.HR.WebCrawlerZ.LoginMethod));
+            Assert.Equal(1, (int)EVLAVAN.HR.WebCrawlerZ.LoginMethod.DYWE);
         }
     }
 
