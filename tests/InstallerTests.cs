@@ -42,14 +42,15 @@ namespace EVLAVAN.HR.Tests
             Assert.Contains("uninstaller=\"uninst.exe\"", config);
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\小猿搜题"))
             {
-                Assert.Equal(Path.Combine(dest, "app", "小猿搜题.exe"), key.GetValue("DisplayName"));
+                Assert.Equal("小猿搜题", key.GetValue("DisplayName"));
+                Assert.Equal("\"" + Path.Combine(dest, WARN.UNINT) + "\"", key.GetValue("UninstallString"));
                 Assert.Equal(dest, key.GetValue("InstallPath"));
                 Assert.Equal(Path.Combine(dest, WARN.UNINT), key.GetValue("UnInstallPath"));
                 Assert.Equal("3.0.16.0", key.GetValue("DisplayVersion"));
             }
             using (RegistryKey key = Registry.ClassesRoot.OpenSubKey(@"torbetix\shell\open\command"))
             {
-                Assert.Equal(Path.Combine(dest, "app", "torbetix.exe") + " %1", key.GetValue(""));
+                Assert.Equal("\"" + Path.Combine(dest, "app", "torbetix.exe") + "\" \"%1\"", key.GetValue(""));
             }
             string link = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "小猿搜题.lnk");
             Assert.Contains(Path.Combine(dest, "app", "小猿搜题.exe"), File.ReadAllText(link));

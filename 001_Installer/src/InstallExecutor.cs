@@ -44,7 +44,7 @@ namespace Installer
             {
                 return false;
             }
-            SetAccess(@"Everyone", Destionation);
+            SetAccess(System.Security.Principal.WindowsIdentity.GetCurrent().Name, Destionation);
             if (UnzipFile()
                 && CreateShortcut()
                 && CopyUnintall()
@@ -53,7 +53,7 @@ namespace Installer
             {
 
                 CreateAgreement();
-                SetAccess(@"Everyone", Destionation);
+                SetAccess(System.Security.Principal.WindowsIdentity.GetCurrent().Name, Destionation);
                 InstallLog();
                 LaunchApplicationAndExit();
                 return true;
@@ -683,7 +683,7 @@ namespace Installer
                 builder.AppendLine("<config>");
                 builder.AppendLine("<runtime>");
                 builder.AppendLine($"<appname value=\"{ApplicationName}\"/>");
-                builder.AppendLine($"<dest value=\"{Destionation}\" app=\"{AssemblyName}\" path=\"{Version}\"/>");
+                builder.AppendLine($"<dest value=\"{System.Security.SecurityElement.Escape(Destionation)}\" app=\"{AssemblyName}\" path=\"{Version}\"/>");
                 builder.AppendLine($"<regedit value=\"{ApplicationName}\" publisher=\"{Publisher}\" main=\"{AssemblyName}\" uninstaller=\"{WARN.UNINT}\"/>");
                 builder.AppendLine("</runtime>");
                 builder.AppendLine("</config>");
@@ -714,14 +714,14 @@ namespace Installer
                     RegistryKey keyAppName = keyUpdate.CreateSubKey(key);
                     if (keyAppName != null)
                     {
-                        keyAppName.SetValue("DisplayName", Path.Combine(Destionation, AssemblyName), RegistryValueKind.String);
-                        keyAppName.SetValue("UninstallString", ApplicationName, RegistryValueKind.String);
-                        keyAppName.SetValue("DisplayName", Path.Combine(Destionation, @"app", AssemblyName), RegistryValueKind.String);
+                        keyAppName.SetValue("DisplayName", ApplicationName, RegistryValueKind.String);
+                        keyAppName.SetValue("UninstallString", "\"" + Path.Combine(Destionation, WARN.UNINT) + "\"", RegistryValueKind.String);
+                        keyAppName.SetValue("DisplayIcon", Path.Combine(Destionation, @"app", AssemblyName), RegistryValueKind.String);
                         keyAppName.SetValue("DisplayVersion", Version, RegistryValueKind.String);
                         keyAppName.SetValue("InstallPath", Destionation, RegistryValueKind.String);
                         keyAppName.SetValue("Publisher", Publisher, RegistryValueKind.String);
                         keyAppName.SetValue("UnInstallPath", Path.Combine(Destionation, WARN.UNINT), RegistryValueKind.String);
-                        keyAppName.SetValue("EstimatedSize", fileSize, RegistryValueKind.DWord);
+                        keyAppName.SetValue("EstimatedSize", fileSize / 1024, RegistryValueKind.DWord);
                         keyAppName.Close();
                     }
                     else
@@ -879,7 +879,7 @@ namespace Installer
                 commandKey.Close();
 
                 commandKey = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"torbetix\shell\open\command");
-                commandKey.SetValue("", Path.Combine(Destionation, @"app", "torbetix.exe") + " %1");
+                commandKey.SetValue("", "\"" + Path.Combine(Destionation, @"app", "torbetix.exe") + "\" \"%1\"");
                 commandKey.Close();
 
                 commandKey = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"torbetix\shell\open\command");
@@ -889,7 +889,7 @@ namespace Installer
                 commandKey.Close();
                 commandKey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(@"torbetix\shell", true);
                 Microsoft.Win32.RegistryKey newKey1 = commandKey.CreateSubKey("open");
-                newKey1.SetValue("", Path.Combine(Destionation, @"app", "torbetix.exe") + " %1");
+                newKey1.SetValue("", "\"" + Path.Combine(Destionation, @"app", "torbetix.exe") + "\" \"%1\"");
 
                 commandKey.Close();
                 newKey1.Close();

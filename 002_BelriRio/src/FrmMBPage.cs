@@ -36,7 +36,14 @@ namespace BelriRio
         public bool IsCreateCore
         {
             get { return this._isCreateCore; }
-            set { this._isCreateCore = value; }
+            set
+            {
+                this._isCreateCore = value;
+                if (value)
+                {
+                    this.direct_blowser.CreateCore();
+                }
+            }
         }
 
         /// <summary>

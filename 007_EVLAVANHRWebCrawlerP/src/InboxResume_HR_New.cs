@@ -390,6 +390,9 @@ namespace EVLAVAN.HR.WebCrawlerP
             try
             {
                 //1.设置http请求监听
+                this.miniBlink.ResponseBeginCall -= new EventHandler<ResponseBeginEventArgs>(miniBlink_ResponseBeginCall);
+                this.miniBlink.ResponseEndCall -= new EventHandler<ResponseEndEventArgs>(miniBlink_ResponseEndCall);
+                this.miniBlink.GetPostBodyCall -= new EventHandler<GetPostBodyEventArgs>(miniBlink_GetPostBodyCall);
                 this.miniBlink.ResponseBeginCall += new EventHandler<ResponseBeginEventArgs>(miniBlink_ResponseBeginCall);
                 this.miniBlink.ResponseEndCall += new EventHandler<ResponseEndEventArgs>(miniBlink_ResponseEndCall);
                 this.miniBlink.GetPostBodyCall += new EventHandler<GetPostBodyEventArgs>(miniBlink_GetPostBodyCall);
@@ -438,7 +441,7 @@ namespace EVLAVAN.HR.WebCrawlerP
                     // Only a month request whose body contains "lastvalue" counts as the wider
                     // date range having been applied. Any other month request clears isharfYear,
                     // which keeps the month branch in the response handler from firing.
-                    if (postData.IndexOf("lastvalue") > 0)
+                    if (postData.IndexOf("lastvalue") >= 0)
                     {
                         isMonthChanged = true;
                         isharfYear = true;
