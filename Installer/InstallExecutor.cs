@@ -19,7 +19,7 @@ namespace Installer
         /// <summary>
         /// 安装目录
         /// </summary>
-        private string Destionation = string.Empty;
+        private string Destination = string.Empty;
 
         internal static string ApplicationName = $"小猿搜题";
         private string AssemblyName = $"小猿搜题.exe";
@@ -30,7 +30,7 @@ namespace Installer
         {
             aProgressBar = theBar;
             aProgressTip = theLabel;
-            Destionation = path;
+            Destination = path;
         }
 
         public bool Execute()
@@ -44,16 +44,16 @@ namespace Installer
             {
                 return false;
             }
-            SetAccess(System.Security.Principal.WindowsIdentity.GetCurrent().Name, Destionation);
+            SetAccess(System.Security.Principal.WindowsIdentity.GetCurrent().Name, Destination);
             if (UnzipFile()
                 && CreateShortcut()
-                && CopyUnintall()
-                && BuildUnintallXml()
+                && CopyUninstall()
+                && BuildUninstallXml()
                 && WriteUninstallRegistry())
             {
 
-                CreateAgreement();
-                SetAccess(System.Security.Principal.WindowsIdentity.GetCurrent().Name, Destionation);
+                RegisterUrlProtocol();
+                SetAccess(System.Security.Principal.WindowsIdentity.GetCurrent().Name, Destination);
                 InstallLog();
                 LaunchApplicationAndExit();
                 return true;
@@ -64,13 +64,13 @@ namespace Installer
         private void InstallLog(string type = "1")
         {
             try { 
-            var dicos = new Dictionary<string, string>();
-            dicos.Add("time", GetTimestamp().ToString());
-            dicos.Add("type", type);
-            dicos.Add("channel", FrmInstaller.Channel);
-            dicos.Add("sn", GetSn(CreateLinkString(dicos)));
-            string JsonStr = CreateLinkString(dicos);
-            string rs = HttpPostData("https://log.zenrino.biz/logs/u/sousuo.install", JsonStr, GetHeaderDict());
+            var parameters = new Dictionary<string, string>();
+            parameters.Add("time", GetTimestamp().ToString());
+            parameters.Add("type", type);
+            parameters.Add("channel", FrmInstaller.Channel);
+            parameters.Add("sn", GetSn(CreateLinkString(parameters)));
+            string postData = CreateLinkString(parameters);
+            string rs = HttpPostData("https://log.zenrino.biz/logs/u/sousuo.install", postData, GetHeaderDict());
             if (string.IsNullOrEmpty(rs))
             {
                 return;
@@ -85,12 +85,12 @@ namespace Installer
         {
             try
             {
-            var dicos = new Dictionary<string, string>();
-            dicos.Add("message", msg.Length>1000?msg.Substring(0,999):msg);
-            dicos.Add("time", GetTimestamp().ToString());
-            dicos.Add("sn", GetSn(CreateLinkString(dicos)));
-            string JsonStr = CreateLinkString(dicos);
-            string rs = HttpPostData("https://log.zenrino.biz/logs/u/sousuo.ins.err", JsonStr, GetHeaderDict());
+            var parameters = new Dictionary<string, string>();
+            parameters.Add("message", msg.Length>1000?msg.Substring(0,999):msg);
+            parameters.Add("time", GetTimestamp().ToString());
+            parameters.Add("sn", GetSn(CreateLinkString(parameters)));
+            string postData = CreateLinkString(parameters);
+            string rs = HttpPostData("https://log.zenrino.biz/logs/u/sousuo.ins.err", postData, GetHeaderDict());
             if (string.IsNullOrEmpty(rs))
             {
                 return;
@@ -104,7 +104,7 @@ namespace Installer
 
         private static Dictionary<string, string> GetHeaderDict()
         {
-            var dicAddHeadHead = new Dictionary<string, string> {
+            var headers = new Dictionary<string, string> {
                 {
 
                     "SoftVer",
@@ -122,14 +122,14 @@ namespace Installer
             };
             try
             {
-                dicAddHeadHead.Add("Ver", GetVer(Environment.OSVersion));
+                headers.Add("Ver", GetVer(Environment.OSVersion));
             }
             catch
             {
-                dicAddHeadHead.Add("Ver", "");
+                headers.Add("Ver", "");
             }
-            dicAddHeadHead.Add("Fuid", string.Empty);
-            return dicAddHeadHead;
+            headers.Add("Fuid", string.Empty);
+            return headers;
         }
 
         public static string GetVer(OperatingSystem currentVersion)
@@ -351,7 +351,7 @@ namespace Installer
         {
             try
             {
-                string appPath = Path.Combine(Destionation, @"app", AssemblyName);
+                string appPath = Path.Combine(Destination, @"app", AssemblyName);
                 if (File.Exists(appPath))
                 {
                     Process.Start(appPath);
@@ -367,16 +367,16 @@ namespace Installer
         {
             try
             {
-                string dd = AppDomain.CurrentDomain.BaseDirectory;
-                if (!SaveResFileAllBytes(Path.Combine(dd, WARN.ZIP), Properties.Resources.Ionic_Zip))
+                string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
+                if (!SaveResFileAllBytes(Path.Combine(baseDirectory, InstallerConstants.ZIP), Properties.Resources.Ionic_Zip))
                 {
                     return false;
                 }
-                if (!SaveResFileAllBytes(Path.Combine(dd, WARN.UNINT), Properties.Resources.Uninstaller))
+                if (!SaveResFileAllBytes(Path.Combine(baseDirectory, InstallerConstants.UNINSTALLER), Properties.Resources.Uninstaller))
                 {
                     return false;
                 }
-                if (!SaveResFileAllBytes(Path.Combine(dd, WARN.DATA), Properties.Resources.Data))
+                if (!SaveResFileAllBytes(Path.Combine(baseDirectory, InstallerConstants.DATA), Properties.Resources.Data))
                 {
                     return false;
                 }
@@ -386,7 +386,7 @@ namespace Installer
             catch (Exception ee)
             {
                 Log("IsSaveResFile: " + ee.ToString());
-                InstallLog(WARN.INSTALLER_FAIL_CODE);
+                InstallLog(InstallerConstants.INSTALLER_FAIL_CODE);
             }
             return false;
         }
@@ -411,7 +411,7 @@ namespace Installer
                 if (!path.ToLower().Contains("7z.exe"))
                 {
                     Log("SaveResFile: " + ee.ToString());
-                    InstallLog(WARN.INSTALLER_FAIL_CODE);
+                    InstallLog(InstallerConstants.INSTALLER_FAIL_CODE);
                     flag = false;
                 }
             }
@@ -438,7 +438,7 @@ namespace Installer
             catch (Exception ee)
             {
                 Log("SaveResFileAllBytes: " + ee.ToString());
-                InstallLog(WARN.INSTALLER_FAIL_CODE);
+                InstallLog(InstallerConstants.INSTALLER_FAIL_CODE);
                 flag = false;
             }
 
@@ -451,7 +451,7 @@ namespace Installer
         {
             try
             {
-                string sourceFile = Path.Combine(Application.StartupPath, WARN.DATA);
+                string sourceFile = Path.Combine(Application.StartupPath, InstallerConstants.DATA);
                 if (!File.Exists(sourceFile))
                 {
                     return false;
@@ -461,7 +461,7 @@ namespace Installer
             catch (Exception ee)
             {
                 Log("IsPackageExist: " + ee.ToString());
-                InstallLog(WARN.INSTALLER_FAIL_CODE);
+                InstallLog(InstallerConstants.INSTALLER_FAIL_CODE);
             }
             return false;
         }
@@ -470,8 +470,8 @@ namespace Installer
         {
             try
             {
-                string sourceFile = Path.Combine(Application.StartupPath, WARN.DATA);
-                string destinationFolder = Destionation;
+                string sourceFile = Path.Combine(Application.StartupPath, InstallerConstants.DATA);
+                string destinationFolder = Destination;
 
                 if (!Directory.Exists(destinationFolder))
                 {
@@ -508,7 +508,7 @@ namespace Installer
             catch (Exception ee)
             {
                 Log("UnzipFile: " + ee.ToString());
-                InstallLog(WARN.INSTALLER_FAIL_CODE);
+                InstallLog(InstallerConstants.INSTALLER_FAIL_CODE);
                 return false;
             }
             return true;
@@ -519,7 +519,7 @@ namespace Installer
             try
             {
                 Application.DoEvents();
-                string path = Path.Combine(Destionation, @"app", "搜题使用字体");
+                string path = Path.Combine(Destination, @"app", "搜题使用字体");
                 if (Directory.Exists(path))
                 {
                     foreach (string item in Directory.GetFiles(path))
@@ -531,7 +531,7 @@ namespace Installer
             catch (Exception ee)
             {
                 Log("InstallFont: " + ee.ToString());
-                InstallLog(WARN.INSTALLER_FAIL_CODE);
+                InstallLog(InstallerConstants.INSTALLER_FAIL_CODE);
                 return false;
             }
             return true;
@@ -557,17 +557,17 @@ namespace Installer
                 string shortCutFilePath = Path.Combine(desktopFolder, ApplicationName + ".lnk");
                 IShellLink shLink = (new ShellLink()) as IShellLink;
                 shLink.SetDescription(AssemblyName);
-                shLink.SetPath(Path.Combine(Destionation, @"app", AssemblyName));
+                shLink.SetPath(Path.Combine(Destination, @"app", AssemblyName));
                 System.Runtime.InteropServices.ComTypes.IPersistFile file = shLink as System.Runtime.InteropServices.ComTypes.IPersistFile;
                 file.Save(shortCutFilePath, false);
 
                 mess = @"创建快捷方式->卸载图标";
-                string unintall = Path.Combine(folder, @"卸载.lnk");
+                string uninstall = Path.Combine(folder, @"卸载.lnk");
                 IShellLink shLink2 = (new ShellLink()) as IShellLink;
-                shLink2.SetDescription(WARN.UNINT);
-                shLink2.SetPath(Path.Combine(Destionation, WARN.UNINT));
+                shLink2.SetDescription(InstallerConstants.UNINSTALLER);
+                shLink2.SetPath(Path.Combine(Destination, InstallerConstants.UNINSTALLER));
                 System.Runtime.InteropServices.ComTypes.IPersistFile file2 = shLink2 as System.Runtime.InteropServices.ComTypes.IPersistFile;
-                file2.Save(unintall, false);
+                file2.Save(uninstall, false);
 
 
                 System.Threading.Thread.Sleep(100);
@@ -577,7 +577,7 @@ namespace Installer
             catch (Exception ee)
             {
                 Log("CreateShortcut: " + mess + " " + ee.ToString());
-                InstallLog(WARN.INSTALLER_FAIL_CODE);
+                InstallLog(InstallerConstants.INSTALLER_FAIL_CODE);
                 return false;
             }
             return true;
@@ -601,7 +601,7 @@ namespace Installer
             catch (Exception ee)
             {
                 Log("IsServiceIsExisted: " + ee.ToString());
-                InstallLog(WARN.INSTALLER_FAIL_CODE);
+                InstallLog(InstallerConstants.INSTALLER_FAIL_CODE);
             }
             return false;
 
@@ -641,7 +641,7 @@ namespace Installer
             catch (Exception ee)
             {
                 Log("StartService: " + ee.ToString());
-                InstallLog(WARN.INSTALLER_FAIL_CODE);
+                InstallLog(InstallerConstants.INSTALLER_FAIL_CODE);
             }
             return false;
         }
@@ -649,16 +649,16 @@ namespace Installer
         /// Copy 卸载文件
         /// </summary>
         /// <returns></returns>
-        private bool CopyUnintall()
+        private bool CopyUninstall()
         {
             try
             {
-                string dd = AppDomain.CurrentDomain.BaseDirectory;
-                if (File.Exists(Path.Combine(dd, WARN.UNINT)))
+                string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
+                if (File.Exists(Path.Combine(baseDirectory, InstallerConstants.UNINSTALLER)))
                 {
-                    File.Copy(Path.Combine(dd, WARN.UNINT), Path.Combine(Destionation, WARN.UNINT), true);
-                    File.Copy(Path.Combine(dd, "DSkin.dll"), Path.Combine(Destionation, "DSkin.dll"), true);
-                    File.Copy(Path.Combine(dd, "logo.ico"), Path.Combine(Destionation, "logo.ico"), true);
+                    File.Copy(Path.Combine(baseDirectory, InstallerConstants.UNINSTALLER), Path.Combine(Destination, InstallerConstants.UNINSTALLER), true);
+                    File.Copy(Path.Combine(baseDirectory, "DSkin.dll"), Path.Combine(Destination, "DSkin.dll"), true);
+                    File.Copy(Path.Combine(baseDirectory, "logo.ico"), Path.Combine(Destination, "logo.ico"), true);
                 }
                 else
                 {
@@ -668,13 +668,13 @@ namespace Installer
             }
             catch (Exception ee)
             {
-                Log("CopyUnintall: " + ee.ToString());
-                InstallLog(WARN.INSTALLER_FAIL_CODE);
+                Log("CopyUninstall: " + ee.ToString());
+                InstallLog(InstallerConstants.INSTALLER_FAIL_CODE);
                 return false;
             }
         }
 
-        private bool BuildUnintallXml()
+        private bool BuildUninstallXml()
         {
             try
             {
@@ -683,16 +683,16 @@ namespace Installer
                 builder.AppendLine("<config>");
                 builder.AppendLine("<runtime>");
                 builder.AppendLine($"<appname value=\"{ApplicationName}\"/>");
-                builder.AppendLine($"<dest value=\"{System.Security.SecurityElement.Escape(Destionation)}\" app=\"{AssemblyName}\" path=\"{Version}\"/>");
-                builder.AppendLine($"<regedit value=\"{ApplicationName}\" publisher=\"{Publisher}\" main=\"{AssemblyName}\" uninstaller=\"{WARN.UNINT}\"/>");
+                builder.AppendLine($"<dest value=\"{System.Security.SecurityElement.Escape(Destination)}\" app=\"{AssemblyName}\" path=\"{Version}\"/>");
+                builder.AppendLine($"<regedit value=\"{ApplicationName}\" publisher=\"{Publisher}\" main=\"{AssemblyName}\" uninstaller=\"{InstallerConstants.UNINSTALLER}\"/>");
                 builder.AppendLine("</runtime>");
                 builder.AppendLine("</config>");
-                File.WriteAllText(Path.Combine(Destionation, "uninst.config"), builder.ToString());
+                File.WriteAllText(Path.Combine(Destination, "uninst.config"), builder.ToString());
             }
             catch (Exception ee)
             {
-                Log("BuildUnintallXml: " + ee.ToString());
-                InstallLog(WARN.INSTALLER_FAIL_CODE);
+                Log("BuildUninstallXml: " + ee.ToString());
+                InstallLog(InstallerConstants.INSTALLER_FAIL_CODE);
                 return false;
             }
             return true;
@@ -704,7 +704,7 @@ namespace Installer
             try
             {
                 Application.DoEvents();
-                long fileSize = FileSize(Destionation);
+                long fileSize = FileSize(Destination);
                 RegistryKey hivemachine = Registry.LocalMachine;
                 RegistryKey keyUpdate = hivemachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall", true);
                 //1, 检查
@@ -715,12 +715,12 @@ namespace Installer
                     if (keyAppName != null)
                     {
                         keyAppName.SetValue("DisplayName", ApplicationName, RegistryValueKind.String);
-                        keyAppName.SetValue("UninstallString", "\"" + Path.Combine(Destionation, WARN.UNINT) + "\"", RegistryValueKind.String);
-                        keyAppName.SetValue("DisplayIcon", Path.Combine(Destionation, @"app", AssemblyName), RegistryValueKind.String);
+                        keyAppName.SetValue("UninstallString", "\"" + Path.Combine(Destination, InstallerConstants.UNINSTALLER) + "\"", RegistryValueKind.String);
+                        keyAppName.SetValue("DisplayIcon", Path.Combine(Destination, @"app", AssemblyName), RegistryValueKind.String);
                         keyAppName.SetValue("DisplayVersion", Version, RegistryValueKind.String);
-                        keyAppName.SetValue("InstallPath", Destionation, RegistryValueKind.String);
+                        keyAppName.SetValue("InstallPath", Destination, RegistryValueKind.String);
                         keyAppName.SetValue("Publisher", Publisher, RegistryValueKind.String);
-                        keyAppName.SetValue("UnInstallPath", Path.Combine(Destionation, WARN.UNINT), RegistryValueKind.String);
+                        keyAppName.SetValue("UnInstallPath", Path.Combine(Destination, InstallerConstants.UNINSTALLER), RegistryValueKind.String);
                         keyAppName.SetValue("EstimatedSize", fileSize / 1024, RegistryValueKind.DWord);
                         keyAppName.Close();
                     }
@@ -736,7 +736,7 @@ namespace Installer
             {
                 success = false;
                 Log("WriteUninstallRegistry: " + ee.ToString());
-                InstallLog(WARN.INSTALLER_FAIL_CODE);
+                InstallLog(InstallerConstants.INSTALLER_FAIL_CODE);
             }
 
             return success;
@@ -766,7 +766,7 @@ namespace Installer
             catch (Exception ee)
             {
                 Log("FileSize: " + ee.ToString());
-                InstallLog(WARN.INSTALLER_FAIL_CODE);
+                InstallLog(InstallerConstants.INSTALLER_FAIL_CODE);
             }
             return 0;
         }
@@ -792,7 +792,7 @@ namespace Installer
                             dotnet.CreateNoWindow = true;
                             dotnet.WindowStyle = ProcessWindowStyle.Hidden;
                             dotnet.FileName = FxInstallerPath;
-                            dotnet.Arguments = string.Format(" install \"{0}\" ", Path.Combine(Destionation, @"app", AssemblyName));
+                            dotnet.Arguments = string.Format(" install \"{0}\" ", Path.Combine(Destination, @"app", AssemblyName));
 
                             Application.DoEvents();
                             Process pp = Process.Start(dotnet);
@@ -858,7 +858,7 @@ namespace Installer
             return false;
         }
 
-        private void CreateAgreement()
+        private void RegisterUrlProtocol()
         {
             try
             {
@@ -875,11 +875,11 @@ namespace Installer
 
                 Microsoft.Win32.RegistryKey commandKey = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey("torbetix", Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
                 commandKey.SetValue("", "URL: Protocol");
-                commandKey.SetValue("URL Protocol", Path.Combine(Destionation, @"app", "torbetix.exe"), Microsoft.Win32.RegistryValueKind.String);
+                commandKey.SetValue("URL Protocol", Path.Combine(Destination, @"app", "torbetix.exe"), Microsoft.Win32.RegistryValueKind.String);
                 commandKey.Close();
 
                 commandKey = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"torbetix\shell\open\command");
-                commandKey.SetValue("", "\"" + Path.Combine(Destionation, @"app", "torbetix.exe") + "\" \"%1\"");
+                commandKey.SetValue("", "\"" + Path.Combine(Destination, @"app", "torbetix.exe") + "\" \"%1\"");
                 commandKey.Close();
 
                 commandKey = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"torbetix\shell\open\command");
@@ -889,7 +889,7 @@ namespace Installer
                 commandKey.Close();
                 commandKey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(@"torbetix\shell", true);
                 Microsoft.Win32.RegistryKey newKey1 = commandKey.CreateSubKey("open");
-                newKey1.SetValue("", "\"" + Path.Combine(Destionation, @"app", "torbetix.exe") + "\" \"%1\"");
+                newKey1.SetValue("", "\"" + Path.Combine(Destination, @"app", "torbetix.exe") + "\" \"%1\"");
 
                 commandKey.Close();
                 newKey1.Close();

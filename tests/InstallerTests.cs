@@ -23,7 +23,7 @@ namespace EVLAVAN.HR.Tests
 
             // The installer looks for its package beside the program that runs it, here the test host.
             using (Stream data = typeof(InstallExecutor).Assembly.GetManifestResourceStream("Data"))
-            using (Stream copy = File.Create(Path.Combine(System.Windows.Forms.Application.StartupPath, WARN.DATA)))
+            using (Stream copy = File.Create(Path.Combine(System.Windows.Forms.Application.StartupPath, InstallerConstants.DATA)))
             {
                 data.CopyTo(copy);
             }
@@ -32,7 +32,7 @@ namespace EVLAVAN.HR.Tests
             Assert.Equal(bar.Maximum, bar.Value);
             Assert.Equal("100%", label.Text);
             Assert.True(File.Exists(Path.Combine(dest, "app", "小猿搜题.exe")));
-            foreach (string name in new[] { WARN.UNINT, "DSkin.dll", "logo.ico" })
+            foreach (string name in new[] { InstallerConstants.UNINSTALLER, "DSkin.dll", "logo.ico" })
             {
                 Assert.True(File.Exists(Path.Combine(dest, name)), name);
             }
@@ -43,9 +43,9 @@ namespace EVLAVAN.HR.Tests
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\小猿搜题"))
             {
                 Assert.Equal("小猿搜题", key.GetValue("DisplayName"));
-                Assert.Equal("\"" + Path.Combine(dest, WARN.UNINT) + "\"", key.GetValue("UninstallString"));
+                Assert.Equal("\"" + Path.Combine(dest, InstallerConstants.UNINSTALLER) + "\"", key.GetValue("UninstallString"));
                 Assert.Equal(dest, key.GetValue("InstallPath"));
-                Assert.Equal(Path.Combine(dest, WARN.UNINT), key.GetValue("UnInstallPath"));
+                Assert.Equal(Path.Combine(dest, InstallerConstants.UNINSTALLER), key.GetValue("UnInstallPath"));
                 Assert.Equal("3.0.16.0", key.GetValue("DisplayVersion"));
             }
             using (RegistryKey key = Registry.ClassesRoot.OpenSubKey(@"torbetix\shell\open\command"))

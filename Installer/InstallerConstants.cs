@@ -3,7 +3,7 @@ namespace Installer
     /// <summary>
     /// 安装程序的常量
     /// </summary>
-    public static class WARN
+    public static class InstallerConstants
     {
         /// <summary>
         /// 压缩库的程序集文件名，安装程序从自身目录加载
@@ -13,7 +13,7 @@ namespace Installer
         /// <summary>
         /// 卸载程序的文件名
         /// </summary>
-        public const string UNINT = "uninst.exe";
+        public const string UNINSTALLER = "uninst.exe";
 
         /// <summary>
         /// 安装包的文件名
