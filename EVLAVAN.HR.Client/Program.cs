@@ -36,7 +36,7 @@ namespace EVLAVAN.HR.Client
         {
             var window = new FrmMBPage { Text = "简历收件箱", Width = 1000, Height = 700 };
             var crawler = new InboxResume_HR_New { miniBlink = window.direct_blowser };
-            crawler.CurrentRoundCompeted += () => window.BeginInvoke(new Action(window.Close));
+            crawler.CurrentRoundCompleted += () => window.BeginInvoke(new Action(window.Close));
             window.Shown += (sender, e) =>
             {
                 int page = 0;

@@ -22,7 +22,7 @@ namespace EVLAVAN.HR.WebCrawlerP
     public class InboxResume_HR_New
     {
         private WebCrawlerPBLL crawlerPBLL = null;
-        public event Action CurrentRoundCompeted;
+        public event Action CurrentRoundCompleted;
 
         /// <summary>
         /// 爬取消息
@@ -42,7 +42,7 @@ namespace EVLAVAN.HR.WebCrawlerP
         /// <summary>
         /// 切换焦点，把输入状态变为非输入状态，否则页面无法进行切换
         /// </summary>
-        public event Action ChangeFocuse;
+        public event Action ChangeFocus;
 
         /// <summary>
         /// 切换标签
@@ -54,7 +54,7 @@ namespace EVLAVAN.HR.WebCrawlerP
             crawlerPBLL = new WebCrawlerPBLL();
             ChangeMonth += InboxResume_HR_New_ChangeMonth;
             ChangePage += InboxResume_HR_New_ChangePage;
-            ChangeFocuse += InboxResume_HR_New_ChangeFocuse;
+            ChangeFocus += InboxResume_HR_New_ChangeFocus;
             ChangeTab += InboxResume_HR_New_ChangeTab;
         }
 
@@ -97,7 +97,7 @@ namespace EVLAVAN.HR.WebCrawlerP
             if (len != 2)
             {
                 LogWriter.Write("获取年度控件位置失败,或没有数据");
-                CurrentRoundCompeted();
+                CurrentRoundCompleted();
                 return;
             }
             string x = strs[0];
@@ -194,7 +194,7 @@ namespace EVLAVAN.HR.WebCrawlerP
                 if (len != 2)
                 {
                     LogWriter.Write("获取标签位置失败,或没有数据");
-                    CurrentRoundCompeted();
+                    CurrentRoundCompleted();
                     return;
                 }
                 string x = strs[0];
@@ -273,14 +273,14 @@ namespace EVLAVAN.HR.WebCrawlerP
             // page change.
             Task.Factory.StartNew(() =>
             {
-                this.ChangeFocuse();
+                this.ChangeFocus();
             });
         }
 
         /// <summary>
         /// 切换焦点
         /// </summary>
-        private void InboxResume_HR_New_ChangeFocuse()
+        private void InboxResume_HR_New_ChangeFocus()
         {
             //等待一下，让页面元素加载完毕
             for (int i = 0; i < 20; i++)
@@ -307,7 +307,7 @@ namespace EVLAVAN.HR.WebCrawlerP
                 if (len != 2)
                 {
                     LogWriter.Write("获取标签位置失败,或没有数据");
-                    CurrentRoundCompeted();
+                    CurrentRoundCompleted();
                     return;
                 }
                 string x = strs[0];
@@ -365,11 +365,11 @@ namespace EVLAVAN.HR.WebCrawlerP
             InitBrowser(url, dp);
         }
 
-        static bool isRequreData = false;
+        static bool isRequireData = false;
         static bool isExe = false;
         static bool isFirstStart = true;
         static bool isMonthChanged = false;
-        static bool isharfYear = false;
+        static bool isHalfYear = false;
         public DSkinBlinkBrowserClient miniBlink;
         string dataUrl;
         string listUrl;
@@ -428,7 +428,7 @@ namespace EVLAVAN.HR.WebCrawlerP
                     if ((dp.currentPage == (pageIndex + 1)) && (dp.category == resumeTabType))
                     {
                         LogWriter.Write("符合预期界面的请求消息", null, postData);
-                        isRequreData = true;//实现对指定的请求号文件进行监听
+                        isRequireData = true;//实现对指定的请求号文件进行监听
                     }
                     else
                     {
@@ -439,16 +439,16 @@ namespace EVLAVAN.HR.WebCrawlerP
                 {
                     string postData = this.miniBlink.GetPostData(e.PostBody);
                     // Only a month request whose body contains "lastvalue" counts as the wider
-                    // date range having been applied. Any other month request clears isharfYear,
+                    // date range having been applied. Any other month request clears isHalfYear,
                     // which keeps the month branch in the response handler from firing.
                     if (postData.IndexOf("lastvalue") >= 0)
                     {
                         isMonthChanged = true;
-                        isharfYear = true;
+                        isHalfYear = true;
                     }
                     else
                     {
-                        isharfYear = false;
+                        isHalfYear = false;
                     }
                 }
             }
@@ -485,7 +485,7 @@ namespace EVLAVAN.HR.WebCrawlerP
 
             DownloadParam dp = (DownloadParam)this.miniBlink.Tag;
             //当月度发送了改变事件后，需要对月登陆后的第一个xhr进行截获，也就是指定范围的简历查询
-            if (e.Url.IndexOf(monthUrl) == 0 && isMonthChanged && isharfYear && dp.category == 0 && dp.currentPage == 1)
+            if (e.Url.IndexOf(monthUrl) == 0 && isMonthChanged && isHalfYear && dp.category == 0 && dp.currentPage == 1)
             {
                 DealResponseData(strData);
             }
@@ -494,7 +494,7 @@ namespace EVLAVAN.HR.WebCrawlerP
                 // Every list response is buffered here, even when it is not processed, so that the
                 // month branch above can reuse the latest one.
                 strData = Encoding.UTF8.GetString(e.BufData);
-                if (isRequreData)
+                if (isRequireData)
                 {
                     if (isMonthChanged)
                     {
@@ -521,7 +521,7 @@ namespace EVLAVAN.HR.WebCrawlerP
             // or the next page load would skip the date switch or accept a stale response.
             isMonthChanged = false;
             isExe = false;
-            isRequreData = false;
+            isRequireData = false;
 
             DownloadParam dp = (DownloadParam)this.miniBlink.Tag;
             Action<UserInfo> download = dp.download;
@@ -785,9 +785,9 @@ namespace EVLAVAN.HR.WebCrawlerP
                             }
                             if (category == 4)
                             {
-                                if (this.CurrentRoundCompeted != null)
+                                if (this.CurrentRoundCompleted != null)
                                 {
-                                    this.CurrentRoundCompeted();
+                                    this.CurrentRoundCompleted();
                                 }
                             }
                             else
@@ -801,9 +801,9 @@ namespace EVLAVAN.HR.WebCrawlerP
                     }
                     else
                     {
-                        if (this.CurrentRoundCompeted != null)
+                        if (this.CurrentRoundCompleted != null)
                         {
-                            this.CurrentRoundCompeted();
+                            this.CurrentRoundCompleted();
                         }
                     }
                 }
