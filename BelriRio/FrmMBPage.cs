@@ -21,8 +21,8 @@ namespace BelriRio
         [DefaultValue("")]
         public string Url
         {
-            get { return this.direct_blowser.Url; }
-            set { this.direct_blowser.Url = value; }
+            get { return this.direct_browser.Url; }
+            set { this.direct_browser.Url = value; }
         }
 
         private bool _isCreateCore;
@@ -41,7 +41,7 @@ namespace BelriRio
                 this._isCreateCore = value;
                 if (value)
                 {
-                    this.direct_blowser.CreateCore();
+                    this.direct_browser.CreateCore();
                 }
             }
         }
@@ -55,8 +55,8 @@ namespace BelriRio
         [DefaultValue(false)]
         public bool IsCanZoom
         {
-            get { return this.direct_blowser.IsCanZoom; }
-            set { this.direct_blowser.IsCanZoom = value; }
+            get { return this.direct_browser.IsCanZoom; }
+            set { this.direct_browser.IsCanZoom = value; }
         }
 
         /// <summary>
@@ -68,8 +68,8 @@ namespace BelriRio
         [DefaultValue(1)]
         public float ZoomFactor
         {
-            get { return this.direct_blowser.ZoomFactor; }
-            set { this.direct_blowser.ZoomFactor = value; }
+            get { return this.direct_browser.ZoomFactor; }
+            set { this.direct_browser.ZoomFactor = value; }
         }
 
         /// <summary>
@@ -79,23 +79,23 @@ namespace BelriRio
         [DefaultValue(typeof(System.Windows.Forms.Padding), "0,0,0,0")]
         [Description("设置浏览器的外边距")]
         [Category("Blowser")]
-        public System.Windows.Forms.Padding BlowserMargin
+        public System.Windows.Forms.Padding BrowserMargin
         {
-            get { return this.direct_blowser.Margin; }
-            set { this.direct_blowser.Margin = value; }
+            get { return this.direct_browser.Margin; }
+            set { this.direct_browser.Margin = value; }
         }
 
         /// <summary>
-        /// Public so callers can reach the browser directly; every Blowser property below simply
+        /// Public so callers can reach the browser directly; every property in the Blowser category above
         /// forwards to it.
         /// </summary>
-        public DirectBlinkBrowser direct_blowser;
+        public DirectBlinkBrowser direct_browser;
 
         [Browsable(false)]
         public object GlobalObjectJs
         {
-            get => this.direct_blowser.GlobalObjectJs;
-            set => this.direct_blowser.GlobalObjectJs = value;
+            get => this.direct_browser.GlobalObjectJs;
+            set => this.direct_browser.GlobalObjectJs = value;
         }
 
         /// <summary>
@@ -114,31 +114,31 @@ namespace BelriRio
             // IsCreateCore value is applied after the constructor has run.
             if (this._isCreateCore)
             {
-                this.direct_blowser.CreateCore();
+                this.direct_browser.CreateCore();
             }
         }
 
         private void Initialize()
         {        
-            this.direct_blowser = new BelriRio.DirectBlinkBrowser();
+            this.direct_browser = new BelriRio.DirectBlinkBrowser();
             this.SuspendLayout();
             // 
-            // direct_blowser
+            // direct_browser
             // 
-            this.direct_blowser.AutoSize = false;
-            this.direct_blowser.DesignModeCanMove = false;
-            this.direct_blowser.DesignModeCanResize = false;
-            this.direct_blowser.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.direct_blowser.Location = new System.Drawing.Point(0, 0);
-            this.direct_blowser.Name = "direct_blowser";
+            this.direct_browser.AutoSize = false;
+            this.direct_browser.DesignModeCanMove = false;
+            this.direct_browser.DesignModeCanResize = false;
+            this.direct_browser.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.direct_browser.Location = new System.Drawing.Point(0, 0);
+            this.direct_browser.Name = "direct_browser";
             // Starts at the form's current size; Dock Fill then resizes it with the window once
             // layout resumes.
-            this.direct_blowser.Size = this.Size;
+            this.direct_browser.Size = this.Size;
             // At design time the browser is built and sized but never added to DUIControls, so the
             // designer shows an empty form and no web view is hosted.
             if (!DesignMode)
             {
-                this.DUIControls.Add(this.direct_blowser);
+                this.DUIControls.Add(this.direct_browser);
             }
             // False skips an immediate layout pass; the docked browser is laid out on the next
             // pass instead.

@@ -35,7 +35,7 @@ namespace EVLAVAN.HR.Client
         public static FrmMBPage InboxWindow(UserInfo ui)
         {
             var window = new FrmMBPage { Text = "简历收件箱", Width = 1000, Height = 700 };
-            var crawler = new InboxResume_HR_New { miniBlink = window.direct_blowser };
+            var crawler = new InboxResume_HR_New { miniBlink = window.direct_browser };
             crawler.CurrentRoundCompleted += () => window.BeginInvoke(new Action(window.Close));
             window.Shown += (sender, e) =>
             {
