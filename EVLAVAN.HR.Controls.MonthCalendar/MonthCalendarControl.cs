@@ -24,7 +24,7 @@ namespace EVLAVAN.HR.Controls.MonthCalendar
             // The font family name comes from the localized string table, and 134 is passed as the
             // GDI character set, so captions render in that language's font.
             this.Font = new System.Drawing.Font(Language.StringTable.Day_SHorizontal, 14.25F, System.Drawing.FontStyle.Regular,
-               System.Drawing.GraphicsUnit.Point, ((byte)(134)));
+               System.Drawing.GraphicsUnit.Point, 134);
             this.ForeColor = System.Drawing.Color.White;
 
         }

@@ -93,19 +93,14 @@ namespace EVLAVAN.HR.WebCrawlerP
         {
             //将结果转换成x,y
             string[] strs = result.Split(';');
-            int len = strs.Count();
-            if (len != 2)
+            if (strs.Length != 2)
             {
                 LogWriter.Write("获取年度控件位置失败,或没有数据");
                 CurrentRoundCompleted();
                 return;
             }
-            string x = strs[0];
-            string y = strs[1];
-            double ix = Convert.ToDouble(x);
-            double iy = Convert.ToDouble(y);
-            int posx = ix.AllowNullToInt32();
-            int posy = iy.AllowNullToInt32();
+            int posx = Convert.ToDouble(strs[0]).AllowNullToInt32();
+            int posy = Convert.ToDouble(strs[1]).AllowNullToInt32();
 
             LogWriter.Write("获取年度控件位置成功,x=" + posx + ",y=" + posy);
 
@@ -190,19 +185,14 @@ namespace EVLAVAN.HR.WebCrawlerP
             {
                 //将结果转换成x,y
                 string[] strs = result.Split(';');
-                int len = strs.Count();
-                if (len != 2)
+                if (strs.Length != 2)
                 {
                     LogWriter.Write("获取标签位置失败,或没有数据");
                     CurrentRoundCompleted();
                     return;
                 }
-                string x = strs[0];
-                string y = strs[1];
-                double ix = Convert.ToDouble(x);
-                double iy = Convert.ToDouble(y);
-                int posx = ix.AllowNullToInt32();
-                int posy = iy.AllowNullToInt32();
+                int posx = Convert.ToDouble(strs[0]).AllowNullToInt32();
+                int posy = Convert.ToDouble(strs[1]).AllowNullToInt32();
 
                 LogWriter.Write("获取标签位置成功,x=" + posx + ",y=" + posy);
                 // The fixed offset moves from the element's reported corner into a clickable spot
@@ -260,14 +250,12 @@ namespace EVLAVAN.HR.WebCrawlerP
         private void InputNum(int num)
         {
             //遍历每个文本加入KeyEvent
-            string str = num.ToString();
-            char[] chars = str.ToArray<char>();
-            for (int i = 0; i < chars.Count(); i++)
+            char[] chars = num.ToString().ToArray();
+            for (int i = 0; i < chars.Length; i++)
             {
                 // Each digit is sent as its character code, so 12 becomes two key presses, '1'
                 // then '2'.
-                int charValue = Convert.ToInt32(chars[i]);
-                this.miniBlink.FireKeyPressEvent((uint)charValue, 0);//编码和键盘状态（是否按下了alt键、ctrl键等）
+                this.miniBlink.FireKeyPressEvent(chars[i], 0);//编码和键盘状态（是否按下了alt键、ctrl键等）
             }
             // Focus is moved out on a separate task. Leaving the input box is what triggers the
             // page change.
@@ -303,19 +291,14 @@ namespace EVLAVAN.HR.WebCrawlerP
             {
                 //将结果转换成x,y
                 string[] strs = result.Split(';');
-                int len = strs.Count();
-                if (len != 2)
+                if (strs.Length != 2)
                 {
                     LogWriter.Write("获取标签位置失败,或没有数据");
                     CurrentRoundCompleted();
                     return;
                 }
-                string x = strs[0];
-                string y = strs[1];
-                double ix = Convert.ToDouble(x);
-                double iy = Convert.ToDouble(y);
-                int posx = ix.AllowNullToInt32();
-                int posy = iy.AllowNullToInt32();
+                int posx = Convert.ToDouble(strs[0]).AllowNullToInt32();
+                int posy = Convert.ToDouble(strs[1]).AllowNullToInt32();
 
                 LogWriter.Write("获取标签位置成功,x=" + posx + ",y=" + posy);
                 // Same offset adjustment as for the tabs, with a different fixed shift.
@@ -345,24 +328,20 @@ namespace EVLAVAN.HR.WebCrawlerP
             // Page settings are reloaded on every call, so that updated URLs and scripts from the
             // server take effect before navigating.
             GetPageSetting();//获取最新的js到参数数组中
-            string url = this.listUrl;
-
-            string pageTurnFlag = Guid.NewGuid().ToString();
-
             DownloadParam dp = new DownloadParam();
             dp.download = download;
             dp.pageCount = pageCount;
             dp.ui = ui;
             dp.page = page;
             dp.nInterval = nInterval;
-            dp.pageTurnFlag = pageTurnFlag;
+            dp.pageTurnFlag = Guid.NewGuid().ToString();
             dp.resumeType = 1;
             // Each call starts with the overall tab at page 1 and no records yet.
             dp.category = 0;//总的
             dp.currentPage = 1;//从第一页开始
             dp.currentRecord = 0;
 
-            InitBrowser(url, dp);
+            InitBrowser(this.listUrl, dp);
         }
 
         static bool isRequireData = false;
@@ -600,8 +579,7 @@ namespace EVLAVAN.HR.WebCrawlerP
                             string wyear = jArray[i]["wyear"].AllowNullToString();
                             // "无经验" means no experience and maps to 0. Other values go through
                             // AllowNullToInt32.
-                            int job_year = wyear == "无经验" ? 0 : wyear.AllowNullToInt32();
-                            resumeInfoP.job_year = job_year;
+                            resumeInfoP.job_year = wyear == "无经验" ? 0 : wyear.AllowNullToInt32();
                             resumeInfoP.age = jArray[i]["age"].AllowNullToInt32();
                             resumeInfoP.city = jArray[i]["city"].AllowNullToString();
                             resumeInfoP.education = jArray[i]["education"].AllowNullToString();

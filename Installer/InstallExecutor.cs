@@ -21,10 +21,10 @@ namespace Installer
         /// </summary>
         private string Destination = string.Empty;
 
-        internal static string ApplicationName = $"小猿搜题";
-        private string AssemblyName = $"小猿搜题.exe";
-        private string Version = $"3.0.16.0";
-        private string Publisher = $"广州市小猿文化传媒有限公司";
+        internal static string ApplicationName = "小猿搜题";
+        private string AssemblyName = "小猿搜题.exe";
+        private string Version = "3.0.16.0";
+        private string Publisher = "广州市小猿文化传媒有限公司";
 
         public InstallExecutor(DSkin.Controls.DSkinProgressBar theBar, DSkin.Controls.DSkinLabel theLabel, string path)
         {
@@ -181,8 +181,6 @@ namespace Installer
         {
             try
             {
-                new ManagementClass("Win32_DiskDrive");
-
                 ManagementObject disk = new ManagementObject("win32_logicaldisk.deviceid=\"C:\"");
                 disk.Get();
                 return disk.GetPropertyValue("VolumeSerialNumber").ToString();
@@ -218,9 +216,7 @@ namespace Installer
         {
             try
             {
-                string line = getCpu();
-                string strc = line;
-                line = strc + GetDiskVolumeSerialNumber();
+                string line = getCpu() + GetDiskVolumeSerialNumber();
                 if (line.Trim() == string.Empty)
                 {
                     return string.Empty;
@@ -255,8 +251,7 @@ namespace Installer
         private static string GetSn(string strData)
         {
             strData = Encode(strData.ToLower());
-            string text = MD5Encrypt(string.Format("{0}{1}{0}", "weeks", strData)).ToLower();
-            return text;
+            return MD5Encrypt(string.Format("{0}{1}{0}", "weeks", strData)).ToLower();
         }
 
         private static string Encode(string str)
@@ -272,14 +267,12 @@ namespace Installer
 
         public static string MD5Encrypt(string text)
         {
-            string str = System.Web.Security.FormsAuthentication.HashPasswordForStoringInConfigFile(text, "md5");
-            return str.ToLower();
+            return System.Web.Security.FormsAuthentication.HashPasswordForStoringInConfigFile(text, "md5").ToLower();
         }
 
         public static string HttpPostData(string strPostUrl, string strPostData, Dictionary<string, string> dicHead = null)
         {
-            var dt = Encoding.UTF8;
-            byte[] postBytes = dt.GetBytes(strPostData);
+            byte[] postBytes = Encoding.UTF8.GetBytes(strPostData);
 
             var request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(strPostUrl);
             request.Method = "POST";
@@ -320,8 +313,7 @@ namespace Installer
 
         public static bool HttpPostData(string strPostUrl, string strPostData, bool IsReturnBool)
         {
-            var dt = Encoding.UTF8;
-            byte[] postBytes = dt.GetBytes(strPostData);
+            byte[] postBytes = Encoding.UTF8.GetBytes(strPostData);
 
             var request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(strPostUrl);
             request.Method = "POST";
@@ -471,11 +463,9 @@ namespace Installer
             try
             {
                 string sourceFile = Path.Combine(Application.StartupPath, InstallerConstants.DATA);
-                string destinationFolder = Destination;
-
-                if (!Directory.Exists(destinationFolder))
+                if (!Directory.Exists(Destination))
                 {
-                    Directory.CreateDirectory(destinationFolder);
+                    Directory.CreateDirectory(Destination);
                 }
 
                 using (Ionic.Zip.ZipFile zip = new Ionic.Zip.ZipFile(sourceFile, System.Text.Encoding.GetEncoding("utf-8")))
@@ -484,19 +474,19 @@ namespace Installer
 
                     foreach (Ionic.Zip.ZipEntry entry in zip.Entries)
                     {
-                        if (File.Exists(Path.Combine(destinationFolder, entry.FileName)))
+                        if (File.Exists(Path.Combine(Destination, entry.FileName)))
                         {
-                            File.Delete(Path.Combine(destinationFolder, entry.FileName));
+                            File.Delete(Path.Combine(Destination, entry.FileName));
                         }
-                        if (File.Exists(Path.Combine(destinationFolder, entry.FileName + ".vshost.exe.config")))
+                        if (File.Exists(Path.Combine(Destination, entry.FileName + ".vshost.exe.config")))
                         {
-                            File.Delete(Path.Combine(destinationFolder, entry.FileName + ".vshost.exe.config"));
+                            File.Delete(Path.Combine(Destination, entry.FileName + ".vshost.exe.config"));
                         }
-                        if (File.Exists(Path.Combine(destinationFolder, entry.FileName + ".vshost.exe.manifest")))
+                        if (File.Exists(Path.Combine(Destination, entry.FileName + ".vshost.exe.manifest")))
                         {
-                            File.Delete(Path.Combine(destinationFolder, entry.FileName + ".vshost.exe.manifest"));
+                            File.Delete(Path.Combine(Destination, entry.FileName + ".vshost.exe.manifest"));
                         }
-                        entry.Extract(destinationFolder, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
+                        entry.Extract(Destination, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
                         Application.DoEvents();
                         aProgressBar.Value += 1;
                         aProgressTip.Text = ((aProgressBar.Value * 100 / aProgressBar.Maximum).ToString()) + "%";
@@ -553,8 +543,7 @@ namespace Installer
                 Directory.CreateDirectory(folder);
 
                 mess = @"创建快捷方式->桌面图标";
-                string desktopFolder = fileDesktop;
-                string shortCutFilePath = Path.Combine(desktopFolder, ApplicationName + ".lnk");
+                string shortCutFilePath = Path.Combine(fileDesktop, ApplicationName + ".lnk");
                 IShellLink shLink = (new ShellLink()) as IShellLink;
                 shLink.SetDescription(AssemblyName);
                 shLink.SetPath(Path.Combine(Destination, @"app", AssemblyName));
@@ -710,8 +699,7 @@ namespace Installer
                 //1, 检查
                 if (keyUpdate != null)
                 {
-                    string key = string.Format(@"{0}", ApplicationName);
-                    RegistryKey keyAppName = keyUpdate.CreateSubKey(key);
+                    RegistryKey keyAppName = keyUpdate.CreateSubKey(ApplicationName);
                     if (keyAppName != null)
                     {
                         keyAppName.SetValue("DisplayName", ApplicationName, RegistryValueKind.String);
